@@ -29,7 +29,6 @@ public sealed class Database {
 
 /// <summary>The drawing's INSUNITS values that the example names.</summary>
 public enum UnitsValue {
-    Undefined = 0,
     Inches = 1,
     Millimeters = 4
 }

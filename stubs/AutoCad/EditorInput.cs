@@ -71,7 +71,7 @@ public sealed class PromptEntityOptions(string message) {
 
     public void AddAllowedClass(Type type, bool exactMatch) => allowed.Add((type, exactMatch));
 
-    internal bool Allows(Type type) => allowed.Count == 0 || allowed.Any(a => type == a.Type || (!a.ExactMatch && type.IsSubclassOf(a.Type)));
+    internal bool Allows(Type type) => allowed.Any(a => type == a.Type || (!a.ExactMatch && type.IsSubclassOf(a.Type)));
 }
 
 /// <summary>The entity picked.</summary>
