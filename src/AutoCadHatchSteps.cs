@@ -1,6 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using EvreZa.AutoCad.Core;
-using AcadPolyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
+using AutoCadPolyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 
 namespace EvreZa.AutoCad.Addin;
 
@@ -12,10 +12,10 @@ internal sealed class AutoCadHatchSteps : IHatchSteps {
     private readonly Database database;
     private readonly Transaction transaction;
     private readonly BlockTableRecord space;
-    private readonly AcadPolyline boundary;
+    private readonly AutoCadPolyline boundary;
     private readonly ObjectId boundaryId;
 
-    public AutoCadHatchSteps(Database database, Transaction transaction, BlockTableRecord space, AcadPolyline boundary, ObjectId boundaryId) {
+    public AutoCadHatchSteps(Database database, Transaction transaction, BlockTableRecord space, AutoCadPolyline boundary, ObjectId boundaryId) {
         this.database = database;
         this.transaction = transaction;
         this.space = space;
