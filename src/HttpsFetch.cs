@@ -18,7 +18,7 @@ internal static class HttpsFetch {
     };
 
     static HttpsFetch() {
-        Client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("EvreZa-for-AutoCAD", (typeof(HttpsFetch).Assembly.GetName().Version)?.ToString(3) ?? "0"));
+        Client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("EvreZa-for-AutoCAD", typeof(HttpsFetch).Assembly.GetName().Version?.ToString(3) ?? "0"));
     }
 
     /// <summary>Throws on any failure; never returns null.</summary>
