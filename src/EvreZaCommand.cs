@@ -110,7 +110,7 @@ public sealed class EvreZaCommand {
         Database database = document.Database;
         (double scale, bool assumed, string unit) = DrawingUnits.MillimetrePatternScale((int)database.Insunits);
         IReadOnlyList<string> tag = HatchTag.Values(package, size, finish, sha256, pattern);
-        PatternKind appliedKind = PatternKind.Hatch;
+        PatternKind appliedKind;
 
         using (document.LockDocument())
         using (Transaction transaction = database.TransactionManager.StartTransaction()) {
