@@ -187,7 +187,7 @@ public sealed class EvreZaCommand {
             using OpenCloseTransaction peek = id.Database.TransactionManager.StartOpenCloseTransaction();
             // Open-close transaction: a short read that leaves no outer transaction open while the
             // user is asked again.
-            if (((AutoCadPolyline)peek.GetObject(picked.ObjectId, OpenMode.ForRead)).Closed) {
+            if (((AutoCadPolyline)peek.GetObject(id, OpenMode.ForRead)).Closed) {
                 return id;
             }
             editor.WriteMessage("\nThat polyline is open. Close it (PEDIT > Close) or pick a closed one.");
