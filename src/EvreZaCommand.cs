@@ -202,7 +202,7 @@ public sealed class EvreZaCommand {
         }
         // Upgraded only when the name is missing, so a repeat run writes nothing to the table.
         regApps.UpgradeOpen();
-        RegAppTableRecord? record = new() { Name = "EVREZA" };
+        RegAppTableRecord record = new() { Name = "EVREZA" };
         regApps.Add(record);
         transaction.AddNewlyCreatedDBObject(record, true);
     }
